@@ -35,6 +35,7 @@ public class Connection
 
 	private System.Text.ASCIIEncoding encoding=new System.Text.ASCIIEncoding();
 	protected string ipinfo="";
+	protected string host;
 	
     public  TcpClient Client
     {
@@ -51,9 +52,9 @@ public class Connection
 			RemoteCertificateValidationCallback certCallback=new RemoteCertificateValidationCallback(OnCertificateValidation
 );
 			sStream=new SslStream(client.GetStream(), true, certCallback);
-			// The server name passed is the remote address and port text, so name checks against
-			// the certificate are made against that string.
-			sStream.AuthenticateAsClient(client.Client.RemoteEndPoint.ToString());
+			// The host name that the caller gave is passed as the server's name, so the certificate
+			// is checked against it.
+			sStream.AuthenticateAsClient(host);
 			  if (sStream.IsAuthenticated) {
 				Console.WriteLine("IsAuthenticated: {0}", sStream.IsAuthenticated);
 				Console.WriteLine("IsMutuallyAuthenticated: {0}", sStream.IsMutuallyAuthenticated);
@@ -270,6 +271,7 @@ public class Client:Connection
 	public Client(string host,int port,string nick,bool secure)
 	{
 		this.nick=nick;
+		this.host=host;
 		inputBuffer=new byte[bufferSize];
     	outputBuffer=new byte[bufferSize];
     	lastPing=DateTime.Now;

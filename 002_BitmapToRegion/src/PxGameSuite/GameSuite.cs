@@ -470,13 +470,13 @@ namespace PxGameSuite
             try
             {
                 // check for the config file - if found then load it
-                if (!(File.Exists("skins\\" + name + "\\" + name + ".cfg") && File.Exists("skins\\" + name + "\\MainForm.png")))
+                if (!(File.Exists(Path.Combine("skins", name, name + ".cfg")) && File.Exists(Path.Combine("skins", name, "MainForm.png"))))
                 {
                     Log("Required files " + name + ".cfg and MainForm.png not found in theme directory.");
                     LoadSkin();
                     return;
                 }
-                string[] lines = File.ReadAllLines("skins\\" + name + "\\" + name + ".cfg");
+                string[] lines = File.ReadAllLines(Path.Combine("skins", name, name + ".cfg"));
                 foreach (string line in lines)
                 {
                     string content = line.Substring(line.IndexOf(" ") + 1);
@@ -519,11 +519,11 @@ namespace PxGameSuite
                 // resources are released.
                 this.BackgroundImage.Dispose();
                 // load background
-                BackgroundImage = Image.FromFile("skins\\" + name + "\\MainForm.png");
+                BackgroundImage = Image.FromFile(Path.Combine("skins", name, "MainForm.png"));
                 Region = BitmapToRegion.BitmapToRegion.Convert((Bitmap)this.BackgroundImage, TransparencyKey, BitmapToRegion.TransparencyMode.ColorKeyTransparent);
                 loadedSkin = name;
                 // if no button images then use regular style
-                if ((File.Exists("skins\\" + name + "\\button_n.png")) && (File.Exists("skins\\" + name + "\\button_o.png")) && (File.Exists("skins\\" + name + "\\button_d.png")))
+                if ((File.Exists(Path.Combine("skins", name, "button_n.png"))) && (File.Exists(Path.Combine("skins", name, "button_o.png"))) && (File.Exists(Path.Combine("skins", name, "button_d.png"))))
                 {
                     skinnedButtons = true;
                     butPente.FlatAppearance.BorderSize = 0;
@@ -578,7 +578,7 @@ namespace PxGameSuite
         {
             if (skinnedButtons)
             {
-                b.BackgroundImage = Image.FromFile("skins\\" + loadedSkin + "\\button_" + s + ".png");
+                b.BackgroundImage = Image.FromFile(Path.Combine("skins", loadedSkin, "button_" + s + ".png"));
                 b.Region = BitmapToRegion.BitmapToRegion.Convert((Bitmap)b.BackgroundImage, TransparencyKey, BitmapToRegion.TransparencyMode.ColorKeyTransparent);
             }
         }
@@ -804,10 +804,10 @@ namespace PxGameSuite
             {
                 foreach (string dir in Directory.GetDirectories("skins"))
                 {
-                    if (File.Exists(dir + "\\" + dir.Substring(dir.IndexOf("\\") + 1) + ".cfg") && File.Exists(dir + "\\MainForm.png"))
+                    if (File.Exists(Path.Combine(dir, Path.GetFileName(dir) + ".cfg")) && File.Exists(Path.Combine(dir, "MainForm.png")))
                     {
                         string name = null;
-                        string[] content = File.ReadAllLines(dir + "\\" + dir.Substring(dir.IndexOf("\\") + 1) + ".cfg");
+                        string[] content = File.ReadAllLines(Path.Combine(dir, Path.GetFileName(dir) + ".cfg"));
                         foreach (string s in content)
                             if (s.StartsWith("name "))
                                 name = s.Substring(s.IndexOf(" ") + 1);
@@ -815,7 +815,8 @@ namespace PxGameSuite
                         if (name == null)
                             name = dir;
                         skinCount++;
-                        menuOptionsSkin.DropDownItems.Add(name, null, new EventHandler(this.menuOptionsSkin_Click));
+                        // The item keeps the folder's name, which LoadSkin reads, in its Tag.
+                        menuOptionsSkin.DropDownItems.Add(name, null, new EventHandler(this.menuOptionsSkin_Click)).Tag = Path.GetFileName(dir);
                     }
                 }
             }
@@ -834,8 +835,8 @@ namespace PxGameSuite
             {
                 ToolStripMenuItem item = (ToolStripMenuItem)sender;
                 Log("Loading skin " + item.Text);
-                // The menu text is passed as the skin name.
-                LoadSkin(item.Text);
+                // The Tag holds the folder that the item was listed for; the text is the skin's name.
+                LoadSkin((string)item.Tag);
             }
         }
         private void menuViewLog_Click(object sender, EventArgs e)
