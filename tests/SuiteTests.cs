@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
@@ -109,10 +108,7 @@ namespace Tests
             using (GameSuite suite = Start(NewFolder()))
             {
                 Multiplayer mp = (Multiplayer)Ui.Get(suite, "mp");
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
+                int port = Ui.FreePort();
                 ((TextBox)Ui.Get(mp, "txtPort")).Text = port.ToString();
                 Ui.Call(mp, "butHost_Click", null, EventArgs.Empty);
                 Client peer = new Client(new TcpClient("127.0.0.1", port));
@@ -143,10 +139,7 @@ namespace Tests
                 port.Text = "seven";
                 Ui.Dismissing(() => Ui.Call(mp, "butHost_Click", null, EventArgs.Empty));
                 Assert.Null(mp.server);
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port.Text = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();
-                probe.Stop();
+                port.Text = Ui.FreePort().ToString();
                 Ui.Dismissing(() => Ui.Call(mp, "butJoin_Click", null, EventArgs.Empty));
                 Assert.Null(mp.c);
                 Assert.Contains("Could not connect to localhost", suite.LogData);

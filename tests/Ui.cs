@@ -46,6 +46,18 @@ namespace Tests
         }
 
         /// <summary>
+        /// A loopback port where nothing listens.
+        /// </summary>
+        public static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>
         /// Two LordeZa Clients joined on loopback; neither sends a greeting.
         /// </summary>
         public static Client[] Pair()
