@@ -225,7 +225,7 @@ namespace Tests
                 ToolStripItemCollection items = ((ToolStripMenuItem)Ui.Get(suite, "menuOptionsSkin")).DropDownItems;
                 Assert.Equal("- No skins available", items[0].Text);
                 Assert.False(items[0].Enabled);
-                Assert.Equal(1, items.Count);
+                Assert.Single(items);
                 MakeSkin(dir, "plain", "name Plain\nsize 280,140\n", false);
                 MakeSkin(dir, "broken", "name Broken\nsize 290,145\nbutton1 10\n", true);
                 Choose(suite, "Plain");
