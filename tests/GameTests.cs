@@ -91,8 +91,7 @@ namespace Tests
             Assert.Equal(1, board[3, 3]);
             Assert.False(Place(pente, 3, 3));
             Assert.True(Place(pente, 4, 4));
-            Assert.True(Ui.Until(() => pair[1].Pending));
-            Assert.Equal("pente 4,4", pair[1].GetData());
+            Assert.Equal("pente 4,4", Ui.Receive(pair[1]));
             pente.Close();
         }
 
@@ -165,8 +164,7 @@ namespace Tests
             spot.ReceiveInput(pair[0], "spot 0,0,1,0");
             Assert.Equal(1, board[1, 0]);
             Assert.True(Move(spot, 6, 0, 5, 1));
-            Assert.True(Ui.Until(() => pair[1].Pending));
-            Assert.Equal("spot 6,0,5,1", pair[1].GetData());
+            Assert.Equal("spot 6,0,5,1", Ui.Receive(pair[1]));
             spot.Close();
         }
     }

@@ -65,13 +65,13 @@ namespace Tests
             Assert.True(near.Connected);
             Client far = new Client(listener.AcceptTcpClient());
             listener.Stop();
-            Assert.Equal("hello", Receive(far));
+            Assert.Equal("hello", Ui.Receive(far));
             near.Send("pente 3,4");
-            Assert.Equal("pente 3,4", Receive(far));
+            Assert.Equal("pente 3,4", Ui.Receive(far));
             far.Send("pente 5,6");
-            Assert.Equal("pente 5,6", Receive(near));
+            Assert.Equal("pente 5,6", Ui.Receive(near));
             far.Close();
-            Assert.True(Until(delegate { return !near.Alive; }));
+            Assert.True(Ui.Until(() => !near.Alive));
         }
 
         [Fact]
@@ -141,19 +141,6 @@ namespace Tests
             p.WaitForExit();
             Assert.Equal(0, p.ExitCode);
             return output;
-        }
-
-        private static string Receive(Connection c)
-        {
-            Assert.True(Until(delegate { return c.Pending; }));
-            return c.GetData();
-        }
-
-        internal static bool Until(Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++)
-                Thread.Sleep(50);
-            return done();
         }
     }
 }

@@ -118,8 +118,7 @@ namespace Tests
                 Assert.True(Ui.Until(() => ((pente = (Pente)Ui.Get(suite, "pente")) != null) && pente.Visible));
                 // The game opened on the suite's polling thread: its click runs there.
                 pente.Invoke((MethodInvoker)delegate { Ui.Call(pente, "Place", 9, 9); });
-                Assert.True(Ui.Until(() => peer.Pending));
-                Assert.Equal("pente 9,9", peer.GetData());
+                Assert.Equal("pente 9,9", Ui.Receive(peer));
                 peer.Send("pente 10,10");
                 int[,] board = (int[,])Ui.Get(pente, "board");
                 Assert.True(Ui.Until(() => board[10, 10] == 2));

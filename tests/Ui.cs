@@ -45,6 +45,12 @@ namespace Tests
             return done();
         }
 
+        public static string Receive(Connection c)
+        {
+            Assert.True(Until(() => c.Pending));
+            return c.GetData();
+        }
+
         /// <summary>
         /// A loopback port where nothing listens.
         /// </summary>

@@ -162,9 +162,10 @@ namespace PxSpot
                 }
             }
             selX = -1;
-            if ((Count(3 - turn) == 0) || (!CanMove(3 - turn) && !CanMove(turn)))
+            bool otherCanMove = CanMove(3 - turn);
+            if ((Count(3 - turn) == 0) || (!otherCanMove && !CanMove(turn)))
                 over = true;
-            else if (CanMove(3 - turn))
+            else if (otherCanMove)
                 turn = 3 - turn;
             ShowStatus();
             Invalidate();
@@ -208,11 +209,13 @@ namespace PxSpot
 
         private void ShowStatus()
         {
-            string status = "Red " + Count(1) + ", Blue " + Count(2) + ". ";
-            if (over && (Count(1) == Count(2)))
+            int red = Count(1);
+            int blue = Count(2);
+            string status = "Red " + red + ", Blue " + blue + ". ";
+            if (over && (red == blue))
                 status += "The game is a draw.";
             else if (over)
-                status += (Count(1) > Count(2) ? "Red" : "Blue") + " wins!";
+                status += (red > blue ? "Red" : "Blue") + " wins!";
             else if (opponentLeft)
                 status += "Your opponent has left the game.";
             else if (side == 0)
