@@ -70,6 +70,12 @@ namespace Tests
             Assert.Equal("pente 3,4", Ui.Receive(far));
             far.Send("pente 5,6");
             Assert.Equal("pente 5,6", Ui.Receive(near));
+            // Two lines that wait together keep the break between them.
+            near.Send("pente 1,1\n");
+            Assert.True(Ui.Until(() => far.Pending));
+            near.Send("pente 2,2\n");
+            Thread.Sleep(300);
+            Assert.Equal("pente 1,1\npente 2,2", far.GetData());
             far.Close();
             Assert.True(Ui.Until(() => !near.Alive));
         }

@@ -85,7 +85,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AGameButtonOpensOneWindowOnly()
+        public void AGameButtonOpensOneWindowOnlyAndItsHandlerGoesWhenItCloses()
         {
             using (GameSuite suite = Start(NewFolder()))
             {
@@ -98,6 +98,8 @@ namespace Tests
                     Ui.Call(suite, handler, null, EventArgs.Empty);
                     Assert.Same(first, Ui.Get(suite, game));
                     first.Close();
+                    // Only the suite's own handler stays on the static event.
+                    Assert.Single(((Delegate)Ui.Get(suite, "multiEvent")).GetInvocationList());
                 }
             }
         }
@@ -116,15 +118,16 @@ namespace Tests
                 peer.Send("start pente");
                 Pente pente = null;
                 Assert.True(Ui.Until(() => ((pente = (Pente)Ui.Get(suite, "pente")) != null) && pente.Visible));
-                // The game opened on the suite's polling thread: its click runs there.
-                pente.Invoke((MethodInvoker)delegate { Ui.Call(pente, "Place", 9, 9); });
+                // The game opened on the suite's own thread.
+                Assert.False(pente.InvokeRequired);
+                Ui.Call(pente, "Place", 9, 9);
                 Assert.Equal("pente 9,9", Ui.Receive(peer));
                 peer.Send("pente 10,10");
                 int[,] board = (int[,])Ui.Get(pente, "board");
                 Assert.True(Ui.Until(() => board[10, 10] == 2));
                 peer.Close();
                 Assert.True(Ui.Until(() => Ui.Status(pente).Contains("opponent has left")));
-                pente.Invoke((MethodInvoker)pente.Close);
+                pente.Close();
             }
         }
 

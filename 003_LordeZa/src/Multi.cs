@@ -24,6 +24,7 @@ public class Connection
 	protected byte[] inputBuffer; 
 	protected byte[] outputBuffer;
 	private string input;
+	private object inputLock=new object();
     public bool UseSsl;
 	protected DateTime lastPing;
 	
@@ -106,6 +107,10 @@ public class Connection
       	{
       		Close();            	
       	} 
+      	catch (IOException)
+      	{
+      		Close();
+      	}
       	catch(Exception e)
       	{
       		Console.WriteLine(e.ToString());
@@ -114,8 +119,8 @@ public class Connection
 	
 	
 	/// <summary>
-	/// Runs on an I/O callback thread, so input and dataPending are shared with GetData without any
-	/// lock.
+	/// Runs on an I/O callback thread; input and dataPending are shared with GetData under
+	/// inputLock.
 	/// </summary>
 	private void Receive(IAsyncResult result)
 	{
@@ -139,7 +144,8 @@ public class Connection
 		// of re-arming the read.
 		if (numberOfBytesRead>0)
      	{
-     		input+=System.Text.ASCIIEncoding.ASCII.GetString(inputBuffer,0,numberOfBytesRead);
+     		lock (inputLock)
+     			input+=System.Text.ASCIIEncoding.ASCII.GetString(inputBuffer,0,numberOfBytesRead);
 			// While the socket still has unread bytes the next read is issued before data is
 			// flagged pending, so a burst arrives as one string; Available counts only bytes at
 			// the socket, not bytes already decrypted inside SslStream.
@@ -167,21 +173,21 @@ public class Connection
        Close(); 
       return;
     } 
-	// Trimming the whole buffer also drops whitespace between chunks that were accumulated but not
-	// yet taken by GetData.
-	input=input.Trim();
 	dataPending=true;
 	BeginAsyncReceive();
 }
 
 	public string GetData()
 	{
-		dataPending=false;
-		// Hands over everything gathered so far and clears it, so each piece of text is returned
-		// once.
-		string d=input;
-		input="";	
-		return d; 
+		lock (inputLock)
+		{
+			dataPending=false;
+			// Hands over everything gathered so far, trimmed at its ends only, and clears it, so
+			// each piece of text is returned once.
+			string d=input.Trim();
+			input="";	
+			return d; 
+		}
 	}
 
 	private bool Complete(string msg)
@@ -296,11 +302,13 @@ public class Client:Connection
 		}
 		catch
 		{
+			if (tClient!=null)
+				tClient.Close();
 			connected=false;
 			return;
 		}
 		Send("hello");
-		connected=true;
+		connected=Alive;
 	}
 	
 	/// <summary>

@@ -94,9 +94,12 @@ namespace PxGameSuite
         {
             // Setting exit first ends the polling loop before the connections are told to close.
             exit = true;
-            foreach (Client c in clients)
+            lock (clients)
             {
-                c.Send("close");
+                foreach (Client c in clients)
+                {
+                    c.Send("close");
+                }
             }
             if ((mp != null) && (mp.c != null) && (mp.c.Alive))
                 mp.c.Send("close");
@@ -389,6 +392,12 @@ namespace PxGameSuite
             // as sender, so the game is set up against that peer.
             if (msg.StartsWith("start "))
             {
+                // The polling thread hands the start to the window's own thread, which opens the game.
+                if (InvokeRequired)
+                {
+                    BeginInvoke(new iMulti.ReceiveData(this.ReceiveClientData), con, msg);
+                    return;
+                }
                 if (msg.EndsWith(" pente"))
                     butPente_Click(con, EventArgs.Empty);
                 else if (msg.EndsWith(" spot"))
@@ -397,7 +406,8 @@ namespace PxGameSuite
         }
         public static void Register(TcpClient c)
         {
-            clients.Add(new Client(c));
+            lock (clients)
+                clients.Add(new Client(c));
         }
         /// <summary>
         /// Polling loop. Pending data and disconnects from registered clients and from the
@@ -409,26 +419,30 @@ namespace PxGameSuite
             ArrayList removeClinets = new ArrayList();
             while (!exit)
             {
-                // check client connections for incoming data
-                foreach (Client cl in clients)
+                // check client connections for incoming data; Register and Dispose take the same
+                // lock, so the list does not change while it is enumerated
+                lock (clients)
                 {
-                    if (cl.Connected && cl.Pending)
+                    foreach (Client cl in clients)
                     {
-                        multiEvent(cl, cl.GetData());
+                        if (cl.Connected && cl.Pending)
+                        {
+                            multiEvent(cl, cl.GetData());
+                        }
+                        if (!cl.Alive)
+                        {
+                            multiEvent(cl, "err disconnected");
+                            removeClinets.Add(cl);
+                        }
                     }
-                    if (!cl.Alive)
+                    // Dead clients are removed after the foreach, because changing an ArrayList
+                    // while enumerating it throws.
+                    if (removeClinets.Count > 0)
                     {
-                        multiEvent(cl, "err disconnected");
-                        removeClinets.Add(cl);
+                        foreach (Client cl in removeClinets)
+                            clients.Remove(cl);
+                        removeClinets.Clear();
                     }
-                }
-                // Dead clients are removed after the foreach, because changing an ArrayList while
-                // enumerating it throws.
-                if (removeClinets.Count > 0)
-                {
-                    foreach (Client cl in removeClinets)
-                        clients.Remove(cl);
-                    removeClinets.Clear();
                 }
                 // check multiplayer server connection for incoming data
                 if ((mp.c != null) && mp.c.Connected)
@@ -578,8 +592,15 @@ namespace PxGameSuite
         {
             if (skinnedButtons)
             {
+                // The replaced image and region are disposed once the new ones are set.
+                Image oldImage = b.BackgroundImage;
+                Region oldRegion = b.Region;
                 b.BackgroundImage = Image.FromFile(Path.Combine("skins", loadedSkin, "button_" + s + ".png"));
                 b.Region = BitmapToRegion.BitmapToRegion.Convert((Bitmap)b.BackgroundImage, TransparencyKey, BitmapToRegion.TransparencyMode.ColorKeyTransparent);
+                if (oldImage != null)
+                    oldImage.Dispose();
+                if (oldRegion != null)
+                    oldRegion.Dispose();
             }
         }
         private void butPente_MouseEnter(object sender, System.EventArgs e)
@@ -602,10 +623,11 @@ namespace PxGameSuite
         {
             if (butPente.Region != null)
             {
-                if (butPente.Region.GetBounds(CreateGraphics()).Contains(e.X, e.Y))
-                    SetButtonImage(butPente, "o");
-                else
-                    SetButtonImage(butPente, "n");
+                using (Graphics g = CreateGraphics())
+                    if (butPente.Region.GetBounds(g).Contains(e.X, e.Y))
+                        SetButtonImage(butPente, "o");
+                    else
+                        SetButtonImage(butPente, "n");
             }
             else
                 SetButtonImage(butPente, "n");
@@ -629,10 +651,11 @@ namespace PxGameSuite
         {
             if (butSpot.Region != null)
             {
-                if (butSpot.Region.GetBounds(CreateGraphics()).Contains(e.X, e.Y))
-                    SetButtonImage(butSpot, "o");
-                else
-                    SetButtonImage(butSpot, "n");
+                using (Graphics g = CreateGraphics())
+                    if (butSpot.Region.GetBounds(g).Contains(e.X, e.Y))
+                        SetButtonImage(butSpot, "o");
+                    else
+                        SetButtonImage(butSpot, "n");
             }
             else
                 SetButtonImage(butSpot, "n");
@@ -656,10 +679,11 @@ namespace PxGameSuite
         {
             if (butExit.Region != null)
             {
-                if (butExit.Region.GetBounds(CreateGraphics()).Contains(e.X, e.Y))
-                    SetButtonImage(butExit, "o");
-                else
-                    SetButtonImage(butExit, "n");
+                using (Graphics g = CreateGraphics())
+                    if (butExit.Region.GetBounds(g).Contains(e.X, e.Y))
+                        SetButtonImage(butExit, "o");
+                    else
+                        SetButtonImage(butExit, "n");
             }
             else
                 SetButtonImage(butExit, "n");
@@ -679,8 +703,11 @@ namespace PxGameSuite
             if ((pente != null) && (pente.Visible))
                 return;
             pente = new Pente();
-            // Each new game instance adds its own handler to the static event.
-            GameSuite.multiEvent += new iMulti.ReceiveData(pente.ReceiveInput);
+            // Each new game instance adds its own handler to the static event, and takes it off
+            // when its window closes.
+            iMulti.ReceiveData handler = new iMulti.ReceiveData(pente.ReceiveInput);
+            GameSuite.multiEvent += handler;
+            pente.FormClosed += delegate { GameSuite.multiEvent -= handler; };
             if ((sender != null) && (sender.GetType() == typeof(Client)))
             {
                 // The second argument tells the game whether this side is the server.
@@ -747,7 +774,9 @@ namespace PxGameSuite
             if ((spot != null) && (spot.Visible))
                 return;
             spot = new Spot();
-            GameSuite.multiEvent += new iMulti.ReceiveData(spot.ReceiveInput);
+            iMulti.ReceiveData handler = new iMulti.ReceiveData(spot.ReceiveInput);
+            GameSuite.multiEvent += handler;
+            spot.FormClosed += delegate { GameSuite.multiEvent -= handler; };
             if ((sender != null) && (sender.GetType() == typeof(Client)))
             {
                 spot.MultiplayerSetup((Client)sender, mp.server != null);
