@@ -119,8 +119,7 @@ public class Connection
 	
 	
 	/// <summary>
-	/// Runs on an I/O callback thread; input and dataPending are shared with GetData under
-	/// inputLock.
+	/// Runs on an I/O callback thread; input is shared with GetData under inputLock.
 	/// </summary>
 	private void Receive(IAsyncResult result)
 	{
