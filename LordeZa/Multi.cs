@@ -125,18 +125,16 @@ public class Connection
 	{
 		if (!alive)
 			return;
-	object requestState;int numberOfBytesRead;
+	int numberOfBytesRead;
     try 
     {
      if (UseSsl)
 		{
-			requestState=(SslStream)result.AsyncState;
-      		numberOfBytesRead=((SslStream)requestState).EndRead(result);
+      		numberOfBytesRead=((SslStream)result.AsyncState).EndRead(result);
       	}
       else
 		{
-			requestState=(Stream)result.AsyncState;
-      		numberOfBytesRead=((Stream)requestState).EndRead(result);
+      		numberOfBytesRead=((Stream)result.AsyncState).EndRead(result);
       	}		
     	
 		// A zero-byte read means the peer closed its side, so the connection is shut down instead

@@ -22,7 +22,7 @@ namespace iGame
 			{
 				byte[] rawData = Convert.FromBase64String(Convert.ToString(ser)); 
 				MemoryStream ms = new MemoryStream(rawData);
-				return (object)sFormat.Deserialize(ms);
+				return sFormat.Deserialize(ms);
 			} catch (Exception) {
 				return null;
 			}
