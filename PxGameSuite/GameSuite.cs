@@ -206,7 +206,7 @@ namespace PxGameSuite
             this.lblView.Size = new System.Drawing.Size(35, 16);
             this.lblView.TabIndex = 4;
             this.lblView.Text = "&View";
-            this.lblView.Click += new System.EventHandler(this.lblViewLog_Click);
+            this.lblView.Click += new System.EventHandler(this.lblView_Click);
             // 
             // cmView
             // 
@@ -355,7 +355,7 @@ namespace PxGameSuite
             }
             if (Control.IsMnemonic(charCode, lblView.Text))
             {
-                lblViewLog_Click(null, EventArgs.Empty);
+                lblView_Click(null, EventArgs.Empty);
                 return true;
             }
             if (Control.IsMnemonic(charCode, butExit.Text))
@@ -416,7 +416,7 @@ namespace PxGameSuite
         /// </summary>
         private void CheckInput()
         {
-            ArrayList removeClinets = new ArrayList();
+            ArrayList removeClients = new ArrayList();
             while (!exit)
             {
                 // check client connections for incoming data; Register and Dispose take the same
@@ -432,16 +432,16 @@ namespace PxGameSuite
                         if (!cl.Alive)
                         {
                             multiEvent(cl, "err disconnected");
-                            removeClinets.Add(cl);
+                            removeClients.Add(cl);
                         }
                     }
                     // Dead clients are removed after the foreach, because changing an ArrayList
                     // while enumerating it throws.
-                    if (removeClinets.Count > 0)
+                    if (removeClients.Count > 0)
                     {
-                        foreach (Client cl in removeClinets)
+                        foreach (Client cl in removeClients)
                             clients.Remove(cl);
-                        removeClinets.Clear();
+                        removeClients.Clear();
                     }
                 }
                 // check multiplayer server connection for incoming data
@@ -581,8 +581,7 @@ namespace PxGameSuite
         /// </summary>
         private Point ReadConfigLoc(string args)
         {
-            Point result = new Point(Convert.ToInt32(args.Substring(0, args.IndexOf(","))), Convert.ToInt32(args.Substring(args.IndexOf(",") + 1)));
-            return result;
+            return new Point(Convert.ToInt32(args.Substring(0, args.IndexOf(","))), Convert.ToInt32(args.Substring(args.IndexOf(",") + 1)));
         }
         /// <summary>
         /// Does nothing unless the current skin supplied button images. The region clips the button
@@ -879,7 +878,7 @@ namespace PxGameSuite
             l.Show();
         }
 
-        private void lblViewLog_Click(object sender, System.EventArgs e)
+        private void lblView_Click(object sender, System.EventArgs e)
         {
             cmView.Show(lblView, new Point(0, lblView.Height));
         }
