@@ -27,7 +27,7 @@ namespace BitmapToRegion
                 throw new ArgumentNullException("Bitmap", "Bitmap cannot be null!");
             }
 
-            bool isTransparent = mode == TransparencyMode.ColorKeyOpaque;
+            bool keyIsOpaque = mode == TransparencyMode.ColorKeyOpaque;
 
             // Image width/height in pixels
             GraphicsUnit unit = GraphicsUnit.Pixel;
@@ -57,10 +57,10 @@ namespace BitmapToRegion
                 byte* p = (byte*)bits;
                 for (int x = 0; x < w; x++)
                 {
-                    if (!(isTransparent ^ (*bits == key)))
+                    if (!(keyIsOpaque ^ (*bits == key)))
                     {
                         int x0 = x;
-                        while (x < w && !(isTransparent ^ (*bits == key)))
+                        while (x < w && !(keyIsOpaque ^ (*bits == key)))
                         {
                             x++;
                             bits++;
